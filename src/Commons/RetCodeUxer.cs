@@ -6,7 +6,7 @@ namespace TelviVia.Commons
 {
     /// <summary>
     /// Exit codes shared by the batch tools. Only 0 means success, and every failure has its own
-    /// negative value from -1 to -23. Scripts and schedulers test these numbers, so existing values
+    /// negative value from -1 to -24. Scripts and schedulers test these numbers, so existing values
     /// must never be renumbered or reused, and a new code should take the next free negative
     /// number.
     /// </summary>
@@ -87,7 +87,10 @@ namespace TelviVia.Commons
             SftpMatchFilesDownloadError = -22,
 
             /// <summary>接続試験エラー</summary>
-            SftpTestConnectError = -23
+            SftpTestConnectError = -23,
+
+            /// <summary>起動エラー（引数、設定ファイル、ステップ定義、ツールスイッチ）</summary>
+            BatchStartError = -24
         }
     }
 }

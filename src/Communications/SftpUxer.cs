@@ -24,6 +24,12 @@ namespace TelviVia.Communications {
         public const string INIDIC_KEY_USERNAME = "UserName";
         public const string INIDIC_KEY_PRIVATE_KEY_FILE_PATH = "PrivateKeyFilePath";
         public const string INIDIC_KEY_PASS_PHRASE = "PassPhrase";
+        // 処理ハンドラ（SftpStepHandlerUxer）がnameofで参照するキー値群
+        public const string Host = INIDIC_KEY_HOST;
+        public const string RemotePath = nameof(RemotePath);
+        public const string InFolderPath = nameof(InFolderPath);
+        public const string OutFolderPath = nameof(OutFolderPath);
+        public const string FileNamePatterns = nameof(FileNamePatterns);
 
         private readonly string _host;
         private readonly int _port;

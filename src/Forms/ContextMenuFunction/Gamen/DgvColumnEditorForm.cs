@@ -40,7 +40,7 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
             //--------------------------------
             // 表示順に格納する。
             //--------------------------------
-            string displayNameCsv = IniHelper.ReadValue(fileName: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_NAME_CSV, defValue: string.Empty);
+            string displayNameCsv = IniHelper.ReadValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_NAME_CSV, defaultValue: string.Empty);
             DataGridViewColumn[] sortedCols = new DataGridViewColumn[_targetDgv.Columns.Count];
             _targetDgv.Columns.CopyTo(sortedCols, 0);
             Array.Sort(sortedCols, (a, b) => a.DisplayIndex.CompareTo(b.DisplayIndex));
@@ -154,14 +154,14 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
                 //--------------------------------
                 int[] displayIndexArray = new int[ColumnDgv.Rows.Count];
                 foreach (DataGridViewRow row in ColumnDgv.Rows) displayIndexArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = row.Index;
-                IniHelper.WriteValue(fileName: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_INDEX_CSV, value: string.Join(",", displayIndexArray));
+                IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_INDEX_CSV, value: string.Join(",", displayIndexArray));
 
                 //--------------------------------
                 // DataGridViewの表示/非表示情報をiniに保存
                 //--------------------------------
                 bool[] visibleArray = new bool[ColumnDgv.Rows.Count];
                 foreach (DataGridViewRow row in ColumnDgv.Rows) visibleArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = IsVisible(row.Index);
-                IniHelper.WriteValue(fileName: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_COLUMN_VISIBLE_CSV, value: string.Join(",", visibleArray));
+                IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_COLUMN_VISIBLE_CSV, value: string.Join(",", visibleArray));
 
                 //--------------------------------
                 // DataGridViewの表示名に変更があればiniに保存
@@ -176,7 +176,7 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
                     }
                     displayNameArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = displayName;
                 }
-                IniHelper.WriteValue(fileName: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_NAME_CSV, value: string.Join(",", displayNameArray));
+                IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_NAME_CSV, value: string.Join(",", displayNameArray));
 
             }
 
