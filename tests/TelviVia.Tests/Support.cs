@@ -44,7 +44,7 @@ namespace TelviVia.Tests
         public string Read(string relative) => File.ReadAllText(PathOf(relative), ShiftJis);
 
         public string[] Files(string relative) =>
-            Directory.GetFiles(PathOf(relative)).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+            Directory.GetFiles(PathOf(relative)).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 
         public void Dispose()
         {

@@ -56,9 +56,9 @@ namespace TelviVia.IO.File
         /// </summary>
         public static string CombineUnixPath(params string[] parts)
         {
-            // Leading and trailing slashes of every part are removed, including on the first part,
-            // so an absolute "/x" comes out relative.
-            return string.Join("/", parts.Select(p => p.Trim('/')));
+            // Leading and trailing slashes of every part are removed, except the leading slash of
+            // the first part, so an absolute "/x" stays absolute.
+            return (parts.Length > 0 && parts[0].StartsWith("/") ? "/" : "") + string.Join("/", parts.Select(p => p.Trim('/')));
         }
 
 
