@@ -57,4 +57,4 @@ export TELVIVIA_TEST_SFTP_KEY=$work/ssh/client_key TELVIVIA_TEST_SFTP_KEY_PP=$wo
 export TELVIVIA_TEST_SFTP_PASSPHRASE=telvivia-pass
 
 dotnet build app/Sample/TelviVia.SampleApp.csproj
-xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj
+xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj "$@"

@@ -58,16 +58,30 @@ namespace TelviVia.Tests
     /// </summary>
     public static class Ui
     {
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> Queue = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        /// <summary>One UI thread for every test, as a program has one.</summary>
+        private static readonly Lazy<Thread> UiThread = new Lazy<Thread>(() =>
+        {
+            var thread = new Thread(() => { foreach (var work in Queue.GetConsumingEnumerable()) work(); }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
+        });
+
         public static void Run(Action action)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            using (var done = new ManualResetEventSlim())
             {
-                try { action(); } catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                _ = UiThread.Value;
+                Queue.Add(() =>
+                {
+                    try { action(); } catch (Exception e) { error = e; }
+                    done.Set();
+                });
+                done.Wait();
+            }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
@@ -96,7 +110,7 @@ namespace TelviVia.Tests
         public static void Click(Form dialog, string buttonText) =>
             All(dialog).OfType<Button>().First(b => b.Text == buttonText).PerformClick();
 
-        private static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        public static System.Collections.Generic.IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
