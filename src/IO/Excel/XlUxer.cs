@@ -120,10 +120,9 @@ namespace TelviVia.IO.Excel
         {
             colNo = int.MinValue;
 
-            // The pattern allows only 3-letter names starting with A to E; the XFD limit of 16384
-            // is then enforced by the number check, so XFA to XFD fail to match even though they
-            // are in range.
-            if (!Regex.IsMatch(colLetter, @"^(?i)([A-Z]|[A-Z]{2}|[A-E][A-Z]{2})$"))
+            // The pattern allows names of one to three letters; the XFD limit of 16384 is then
+            // enforced by the number check.
+            if (!Regex.IsMatch(colLetter, @"^(?i)([A-Z]|[A-Z]{2}|[A-Z]{3})$"))
             {
                 return false;
             }
