@@ -107,9 +107,6 @@ namespace TelviVia.Tests
         public static T Find<T>(Control parent, string name) where T : Control =>
             (T)parent.Controls.Find(name, true).Single();
 
-        public static void Click(Form dialog, string buttonText) =>
-            All(dialog).OfType<Button>().First(b => b.Text == buttonText).PerformClick();
-
         public static System.Collections.Generic.IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
