@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TelviVia.Commons;
 using TelviVia.IO.File;
 
@@ -26,34 +27,21 @@ namespace TelviVia.Backup
                 resultMessage = "設定ファイルにバックアップの設定がありません。[キー:FolderPath,FileNamePatterns,BackupFolderPath]";
                 return false;
             }
-            if (!Directory.Exists(folderPath))
+            // コピー先フォルダは無ければ作成する。元フォルダが無い場合はTryApplyActionToFilesが失敗を返す。
+            string[] patterns = fileNamePatterns.Split(',').Select(p => p.Trim()).ToArray();
+            DateTime now = DateTime.Now;
+            if (!FileUxer.TryApplyActionToFiles<DateTime>(folderPath,
+                                                          f => patterns.Any(p => StringUxer.WildcardMatch(f.Name, p)),
+                                                          f => f.CopyTo(Path.Combine(Directory.CreateDirectory(backupFolderPath).FullName,
+                                                                                     FileUxer.GetTimestampedFileName(f.Name, now, "yyyyMMddHHmmss", null)), true),
+                                                          out int count,
+                                                          out resultMessage,
+                                                          "バックアップ"))
             {
-                resultMessage = "バックアップ元フォルダが存在しません。[キー:FolderPath,値:" + folderPath + "]";
                 return false;
             }
-
-            try
-            {
-                Directory.CreateDirectory(backupFolderPath);
-                DateTime now = DateTime.Now;
-                int count = 0;
-                foreach (var pattern in fileNamePatterns.Split(','))
-                {
-                    foreach (var filePath in Directory.GetFiles(folderPath, pattern.Trim()))
-                    {
-                        string backupFileName = FileUxer.GetTimestampedFileName(Path.GetFileName(filePath), now, "yyyyMMddHHmmss", null);
-                        System.IO.File.Copy(filePath, Path.Combine(backupFolderPath, backupFileName), true);
-                        count++;
-                    }
-                }
-                LoggerUxer.Info($"[バックアップ件数:{count},バックアップ先:{backupFolderPath}]");
-                return true;
-            }
-            catch (Exception ex)
-            {
-                resultMessage = "バックアップ中にエラーが発生しました。[エラー内容:" + ex.Message + "]";
-                return false;
-            }
+            LoggerUxer.Info($"[バックアップ件数:{count},バックアップ先:{backupFolderPath}]");
+            return true;
         }
     }
 }

@@ -172,12 +172,7 @@ namespace TelviVia.IO.Database
         public bool BeginTextImport(string sqlName, string csvFilePath, out int count, out string resultMessage)
         {
             count = 0;
-            resultMessage = string.Empty;
-            if (!_sqlDic.TryGetValue(sqlName, out var sql))
-            {
-                resultMessage = $"SQLがロードされていません。[SQL名:{sqlName}]";
-                return false;
-            }
+            if (!TryGetSql(sqlName, out var sql, out resultMessage)) return false;
             try
             {
                 string text = System.IO.File.ReadAllText(csvFilePath);
@@ -215,14 +210,15 @@ namespace TelviVia.IO.Database
             _connection.Dispose();
         }
 
+        private static bool TryGetSql(string sqlName, out string sql, out string resultMessage)
+        {
+            resultMessage = _sqlDic.TryGetValue(sqlName, out sql) ? string.Empty : $"SQLがロードされていません。[SQL名:{sqlName}]";
+            return sql != null;
+        }
+
         private NpgsqlCommand CreateCommand(string sqlName, Dictionary<string, object> parameters, out string resultMessage)
         {
-            resultMessage = string.Empty;
-            if (!_sqlDic.TryGetValue(sqlName, out var sql))
-            {
-                resultMessage = $"SQLがロードされていません。[SQL名:{sqlName}]";
-                return null;
-            }
+            if (!TryGetSql(sqlName, out var sql, out resultMessage)) return null;
             var command = new NpgsqlCommand(sql, _connection, _transaction);
             foreach (var pair in parameters ?? new Dictionary<string, object>())
             {
