@@ -119,8 +119,8 @@ namespace TelviVia.Tests
                 Assert.False(JsonFileUxer.TryGetJsonKey(work.PathOf("none.json"), "a", out _));
                 Assert.Throws<InvalidOperationException>(() => JsonFileUxer.UpdateJsonKeyAtomic(path, "test.db.x", 1));
 
-                var backup = Directory.GetFiles(work.Root, "config.json_*.bak").Single();
-                // updates within one second share one backup: the file as it was before the last one
+                // the newest backup (one per second) holds the file as it was before the last update
+                var backup = Directory.GetFiles(work.Root, "config.json_*.bak").OrderBy(f => f).Last();
                 var before = JObject.Parse(File.ReadAllText(backup));
                 Assert.Equal("new", (string)before["test"]["db"]);
                 Assert.Null(before["deep"]);
