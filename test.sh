@@ -29,8 +29,9 @@ su postgres -c "$pgbin/pg_ctl -D $work/pg/data -l $work/pg/log -w -o '-p $pgport
 psql -q -h "$work/pg" -p "$pgport" -U postgres -c "CREATE ROLE telvivia LOGIN PASSWORD 'telvivia'" -c "CREATE DATABASE telvivia_test OWNER telvivia"
 export TELVIVIA_TEST_PG="Host=localhost;Port=$pgport;Database=telvivia_test;Username=telvivia;Password=telvivia"
 
-# sshd: host key, a client key and a passphrase-protected one, the current user as the login
-mkdir -p "$work/ssh" /run/sshd
+# sshd: host key, a client key and a passphrase-protected one, the current user as the login,
+# SFTP sessions starting in a folder of their own
+mkdir -p "$work/ssh" "$work/sftp" /run/sshd
 ssh-keygen -q -t ed25519 -N '' -f "$work/ssh/host_key"
 ssh-keygen -q -t ed25519 -N '' -f "$work/ssh/client_key"
 ssh-keygen -q -t ed25519 -N 'telvivia-pass' -f "$work/ssh/client_key_pp"
@@ -49,12 +50,12 @@ PubkeyAuthentication yes
 PermitRootLogin prohibit-password
 StrictModes no
 UsePAM no
-Subsystem sftp internal-sftp
+Subsystem sftp internal-sftp -d $work/sftp
 CONF
 /usr/sbin/sshd -f "$work/ssh/sshd_config" -E "$work/ssh/sshd.log"
 export TELVIVIA_TEST_SFTP_HOST=localhost TELVIVIA_TEST_SFTP_PORT=$sshport TELVIVIA_TEST_SFTP_USER=$(id -un)
 export TELVIVIA_TEST_SFTP_KEY=$work/ssh/client_key TELVIVIA_TEST_SFTP_KEY_PP=$work/ssh/client_key_pp
-export TELVIVIA_TEST_SFTP_PASSPHRASE=telvivia-pass
+export TELVIVIA_TEST_SFTP_PASSPHRASE=telvivia-pass TELVIVIA_TEST_SFTP_HOME=$work/sftp
 
 dotnet build app/Sample/TelviVia.SampleApp.csproj
 xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj "$@"

@@ -284,6 +284,7 @@ namespace TelviVia.Communications {
         public bool DeleteMatchingFiles(string remoteDir,out int deletedFileCount, out string resultMessage, string pattern = "*.txt") {
             deletedFileCount = 0;
             resultMessage = string.Empty;
+            if (string.IsNullOrEmpty(remoteDir)) remoteDir = ".";
             try {
                 // Unlike the other methods, the key is always loaded with _passPhrase, even when
                 // it is empty.

@@ -206,7 +206,7 @@ namespace TelviVia.Exchange
                 LoggerUxer.Info($"[DBバルク挿入SQL名:{insertSqlName}]");
                 // The CSV is handed to the database import as a whole, so the CSV parser and its
                 // column-count check are skipped here.
-                if (!con.BeginTextImport(insertSqlName, csvFilePath, out int result, out csvErrMsg))
+                if (!con.BeginTextImport(insertSqlName, csvFilePath, out int result, out csvErrMsg, encodingType))
                 {
                     resultMessage = csvErrMsg;
                     return false;

@@ -76,9 +76,9 @@ namespace TelviVia.Forms
                         else
                         {
                             // The column's declared ValueType wins over the runtime type. Without
-                            // a declared type, the value's own type decides, so a number stored as
-                            // a string stays text.
-                            var type = cell.ValueType ?? value.GetType();
+                            // a declared type (null, or object as a text-box cell reports), the
+                            // value's own type decides, so a number stored as a string stays text.
+                            var type = cell.ValueType != null && cell.ValueType != typeof(object) ? cell.ValueType : value.GetType();
 
                             if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
                             {

@@ -117,7 +117,7 @@ namespace TelviVia.Forms
                 {
                     col.Tag = prop;
                     col.HeaderText = prop.DisplayName;
-                    string headerText = StringUxer.GetStringByIndexFormCsv(csv, col.Index, string.Empty);
+                    string headerText = StringUxer.GetStringByIndexFormCsv(csv, col.Index, string.Empty).Replace("@@@COMMA@@@", ",");
 
                     if (!string.IsNullOrEmpty(headerText)) col.HeaderText = headerText;
 

@@ -105,13 +105,14 @@ InsertSqlFiles=
 DupCheckSqlFiles=
 DeleteBeforeInsertSqlFiles=
 InsertProcessingMode=Bulk
-SqlNameInsertBulk=CopyWorkPlan"))
+SqlNameInsertBulk=CopyWorkPlan
+CsvEncoding=shift_jis"))
             {
-                work.Write("csv/a.csv", "line_id,work_date,item,qty\n1,2026-12-01,a,1\n2,2026-12-02,b,2\n");
+                work.Write("csv/a.csv", "line_id,work_date,item,qty\n1,2026-12-01,ボルト,1\n2,2026-12-02,表示ナット（小）,2\n", WorkFolder.ShiftJis);
                 work.Write("csv/b.csv", "line_id,work_date,item,qty\n3,2026-12-03,\"c, d\",3\n");
 
                 Assert.Equal(0, Program.Main(new[] { "Category" }));
-                Assert.Equal(new[] { "1 12-01 a 1", "2 12-02 b 2", "3 12-03 c, d 3" }, Rows());
+                Assert.Equal(new[] { "1 12-01 ボルト 1", "2 12-02 表示ナット（小） 2", "3 12-03 c, d 3" }, Rows());
             }
         }
 

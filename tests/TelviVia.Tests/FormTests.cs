@@ -54,9 +54,12 @@ namespace TelviVia.Tests
             {
                 using (var work = new WorkFolder())
                 {
+                    IniHelper.WriteValue(null, "GridForm", "TitleLabelYohakuHorizonNumeric", "20");
+                    IniHelper.WriteValue(null, "GridForm", "TitleLabelYohakuVarticalNumeric", "6");
                     var first = new GridForm();
                     first.Show();
                     Assert.False(first.Title.Visible);
+                    Assert.All(first.Grid.Columns.Cast<DataGridViewColumn>(), c => Assert.Equal(DataGridViewColumnSortMode.NotSortable, c.SortMode));
                     first.Grid.Columns["ColA"].Width = 123;
                     first.Grid.CurrentCell = first.Grid[1, 0];
                     ClickMenu(first, "GridColumnFixMenu");
@@ -67,6 +70,8 @@ namespace TelviVia.Tests
 
                     var second = new GridForm();
                     second.Show();
+                    // the margins restored from the INI survive a session that never opened the margin menu
+                    Assert.Equal(new Padding(20, 6, 20, 6), second.Title.Padding);
                     Assert.Equal(123, second.Grid.Columns["ColA"].Width);
                     Assert.Equal(new[] { true, true, false }, second.Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Frozen));
                     Assert.False(second.Grid.Columns["ColC"].Visible);
@@ -86,6 +91,7 @@ namespace TelviVia.Tests
             [DisplayName("名前")] public string Name { get; set; }
             [DisplayName("数量[R]")] public int Qty { get; set; }
             [DisplayName("備考")] public string Note { get; set; }
+            [Browsable(false)] public string Memo { get; set; }
         }
 
         [Fact]
@@ -102,7 +108,10 @@ namespace TelviVia.Tests
                     DgvHelper.BindListWithAttributeHeaders(grid, new List<Item> { new Item { Name = "a", Qty = 1, Note = "x" } });
                     // Mono names generated columns after their header; .NET names them after the property
                     foreach (DataGridViewColumn c in grid.Columns) c.Name = c.DataPropertyName;
-                    Assert.Equal(new[] { "名前", "数量", "備考" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                    // a column of its own for the Browsable(false) property, which ApplyAttributeHeaders hides
+                    grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Memo", DataPropertyName = "Memo" });
+                    DgvHelper.ApplyAttributeHeaders<Item>(grid);
+                    Assert.Equal(new[] { "名前", "数量", "備考", "Memo" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                     Assert.Equal(DataGridViewContentAlignment.MiddleRight, grid.Columns["Qty"].DefaultCellStyle.Alignment);
 
                     using (var editor = new DgvColumnEditorForm(grid))
@@ -116,20 +125,20 @@ namespace TelviVia.Tests
                         ((ToolStripMenuItem)editor.ContextMenuStrip.Items["VisibleMenu"]).PerformClick();
                         rows.ClearSelection();
                         rows.Rows[2].Selected = true;
-                        AnswerTextInput("個数");
+                        AnswerTextInput("Qty,pcs");
                         ((ToolStripMenuItem)editor.ContextMenuStrip.Items["EditDisplayNameMenu"]).PerformClick();
                         Ui.Find<Button>(editor, "OkButton").PerformClick();
                     }
 
-                    Assert.Equal("0,2,1", IniHelper.ReadValue(null, "Host.Grid", "DisplayIndexCsv"));
-                    Assert.Equal("False,True,True", IniHelper.ReadValue(null, "Host.Grid", "ColumnVisibleCsv"));
-                    Assert.Equal(",個数,", IniHelper.ReadValue(null, "Host.Grid", "DisplayNameCsv"));
+                    Assert.Equal("0,2,1,3", IniHelper.ReadValue(null, "Host.Grid", "DisplayIndexCsv"));
+                    Assert.Equal("False,True,True,False", IniHelper.ReadValue(null, "Host.Grid", "ColumnVisibleCsv"));
+                    Assert.Equal(",Qty@@@COMMA@@@pcs,,", IniHelper.ReadValue(null, "Host.Grid", "DisplayNameCsv"));
 
                     DgvHelper.SetColumnDisplayIndexFromIni(grid);
                     DgvHelper.ApplyAttributeHeaders<Item>(grid);
                     // (the display order it sets is left to the grid: Mono's DisplayIndex moves columns its own way)
-                    Assert.Equal(new[] { false, true, true }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Visible));
-                    Assert.Equal(new[] { "名前", "個数", "備考" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                    Assert.Equal(new[] { false, true, true, false }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Visible));
+                    Assert.Equal(new[] { "名前", "Qty,pcs", "備考", "Memo" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                 }
             });
         }
@@ -146,14 +155,11 @@ namespace TelviVia.Tests
                     form.Controls.Add(grid);
                     form.Show();
                     grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Item", HeaderText = "品名" });
-                    grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Qty", HeaderText = "", ValueType = typeof(int) });
-                    grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Day", HeaderText = "日付", ValueType = typeof(DateTime) });
+                    grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Qty", HeaderText = "" });
+                    grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Day", HeaderText = "日付" });
                     grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Secret", HeaderText = "秘密", Visible = false });
                     grid.Rows.Add("りんご", 3, new DateTime(2026, 12, 1), "x");
                     grid.Rows.Add("みかん", null, new DateTime(2026, 12, 2), "y");
-                    // Mono's cells don't take their column's ValueType, as .NET's do
-                    foreach (DataGridViewRow row in grid.Rows)
-                        foreach (DataGridViewCell cell in row.Cells) cell.ValueType = cell.OwningColumn.ValueType;
                     grid.Columns["Day"].DisplayIndex = 0;
                     grid.Columns["Item"].DisplayIndex = 2;
                     // Mono moves display indexes its own way: expect the order the grid reports

@@ -117,6 +117,8 @@ namespace TelviVia.Tests
                 Assert.True(JsonFileUxer.GetJsonKeyOrDefault(path, "flag", false));
                 Assert.Equal(7, JsonFileUxer.GetJsonKeyOrDefault(path, "test.db", 7));
                 Assert.False(JsonFileUxer.TryGetJsonKey(work.PathOf("none.json"), "a", out _));
+                Assert.False(JsonFileUxer.TryGetJsonKey(path, "db[", out _));
+                Assert.Equal(9, JsonFileUxer.GetJsonKeyOrDefault(path, "db[x]", 9));
                 Assert.Throws<InvalidOperationException>(() => JsonFileUxer.UpdateJsonKeyAtomic(path, "test.db.x", 1));
 
                 // the newest backup (one per second) holds the file as it was before the last update

@@ -71,6 +71,13 @@ RemotePath={work.PathOf("remote")}
                 WriteStep(work, "SFTPDelete", "FileNamePatterns=*.csv");
                 Assert.Equal(0, Program.Main(new[] { "Run" }));
                 Assert.Equal(new[] { "c.txt" }, work.Files("remote"));
+
+                // an empty RemotePath is the login folder, as for upload and download
+                var loginFile = Path.Combine(Env("HOME"), "x.csv");
+                File.WriteAllText(loginFile, "x");
+                WriteStep(work, "SFTPDelete", "RemotePath=\nFileNamePatterns=x.csv");
+                Assert.Equal(0, Program.Main(new[] { "Run" }));
+                Assert.False(File.Exists(loginFile));
             }
         }
 

@@ -228,10 +228,10 @@ namespace TelviVia.Forms.Controls
 
 
             // ヨハク設定保存
-            IniHelper.WriteValue(null, this.Name, _titleLabelYohakuHorizonNumeric.Name, _titleLabelYohakuHorizonNumeric.Value.ToString());
-            // The margins are saved from the numeric boxes, which only match the label once the
-            // margin menu has been opened; otherwise they keep whatever values they last held.
-            IniHelper.WriteValue(null, this.Name, _titleLabelYohakuVarticalNumeric.Name, _titleLabelYohakuVarticalNumeric.Value.ToString());
+            // The margins are saved from the label's padding, which Load restored and the margin
+            // menu's boxes update.
+            IniHelper.WriteValue(null, this.Name, _titleLabelYohakuHorizonNumeric.Name, TitleLabel.Padding.Left.ToString());
+            IniHelper.WriteValue(null, this.Name, _titleLabelYohakuVarticalNumeric.Name, TitleLabel.Padding.Top.ToString());
         }
 
         /// <summary>
@@ -658,7 +658,8 @@ namespace TelviVia.Forms.Controls
             {
                 Name = name,
                 HeaderText = text,
-                ReadOnly = true
+                ReadOnly = true,
+                SortMode = DataGridViewColumnSortMode.NotSortable
             };
             // Only the cell alignment comes from the parameter; header alignment stays with the
             // grid's default.

@@ -169,13 +169,14 @@ namespace TelviVia.IO.Database
         /// SQL名の「COPY ... FROM STDIN」にCSVファイルの内容をそのまま流し込む。
         /// 件数は空行を除いた行数（SQLにHEADER指定があればヘッダ行を除く）。
         /// </summary>
-        public bool BeginTextImport(string sqlName, string csvFilePath, out int count, out string resultMessage)
+        public bool BeginTextImport(string sqlName, string csvFilePath, out int count, out string resultMessage,
+            EncodingUxer.EncodingType encodingType = EncodingUxer.EncodingType.Utf8WithoutBom)
         {
             count = 0;
             if (!TryGetSql(sqlName, out var sql, out resultMessage)) return false;
             try
             {
-                string text = System.IO.File.ReadAllText(csvFilePath);
+                string text = System.IO.File.ReadAllText(csvFilePath, EncodingUxer.GetEncoding(encodingType));
                 using (var writer = _connection.BeginTextImport(sql))
                 {
                     writer.Write(text);

@@ -124,7 +124,7 @@ namespace TelviVia.IO.File
                 value = target;
                 return true;
             }
-            catch (ArgumentException)
+            catch (Exception ex) when (ex is JsonException || ex is ArgumentException)
             {
                 // SelectToken のパス形式が不正
                 return false;

@@ -153,14 +153,14 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
                 // DataGridViewの列表示位置情報をiniに保存
                 //--------------------------------
                 int[] displayIndexArray = new int[ColumnDgv.Rows.Count];
-                foreach (DataGridViewRow row in ColumnDgv.Rows) displayIndexArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = row.Index;
+                foreach (DataGridViewRow row in ColumnDgv.Rows) displayIndexArray[((DataGridViewColumn)row.Tag).Index] = row.Index;
                 IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_INDEX_CSV, value: string.Join(",", displayIndexArray));
 
                 //--------------------------------
                 // DataGridViewの表示/非表示情報をiniに保存
                 //--------------------------------
                 bool[] visibleArray = new bool[ColumnDgv.Rows.Count];
-                foreach (DataGridViewRow row in ColumnDgv.Rows) visibleArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = IsVisible(row.Index);
+                foreach (DataGridViewRow row in ColumnDgv.Rows) visibleArray[((DataGridViewColumn)row.Tag).Index] = IsVisible(row.Index);
                 IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_COLUMN_VISIBLE_CSV, value: string.Join(",", visibleArray));
 
                 //--------------------------------
@@ -174,7 +174,7 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
                     {
                         displayName = row.Cells[COL_NAME_DISPLAY_NAME].Value.ToString().Replace(",", "@@@COMMA@@@");
                     }
-                    displayNameArray[_colNameToRowIndexDic[row.Cells[0].Value.ToString()]] = displayName;
+                    displayNameArray[((DataGridViewColumn)row.Tag).Index] = displayName;
                 }
                 IniHelper.WriteValue(iniPath: null, section: _targetDgv.Parent.Name + "." + _targetDgv.Name, key: KEY_NAME_DISPLAY_NAME_CSV, value: string.Join(",", displayNameArray));
 
