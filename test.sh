@@ -56,6 +56,7 @@ CONF
 export TELVIVIA_TEST_SFTP_HOST=localhost TELVIVIA_TEST_SFTP_PORT=$sshport TELVIVIA_TEST_SFTP_USER=$(id -un)
 export TELVIVIA_TEST_SFTP_KEY=$work/ssh/client_key TELVIVIA_TEST_SFTP_KEY_PP=$work/ssh/client_key_pp
 export TELVIVIA_TEST_SFTP_PASSPHRASE=telvivia-pass TELVIVIA_TEST_SFTP_HOME=$work/sftp
+export TELVIVIA_TEST_SFTP_HOSTKEY=$(ssh-keygen -lf "$work/ssh/host_key.pub" | awk '{print $2}')
 
 dotnet build app/Sample/TelviVia.SampleApp.csproj
 xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj "$@"

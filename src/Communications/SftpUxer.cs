@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 using TelviVia.Encryption;
 using TelviVia.Commons;
@@ -24,6 +25,8 @@ namespace TelviVia.Communications {
         public const string INIDIC_KEY_USERNAME = "UserName";
         public const string INIDIC_KEY_PRIVATE_KEY_FILE_PATH = "PrivateKeyFilePath";
         public const string INIDIC_KEY_PASS_PHRASE = "PassPhrase";
+        // 任意：サーバのホストキーのフィンガープリント（ssh-keygen -lf の表示 "SHA256:..."）
+        public const string INIDIC_KEY_HOST_KEY_FINGERPRINT = "HostKeyFingerprint";
         // 処理ハンドラ（SftpStepHandlerUxer）がnameofで参照するキー値群
         public const string Host = INIDIC_KEY_HOST;
         public const string RemotePath = nameof(RemotePath);
@@ -36,6 +39,7 @@ namespace TelviVia.Communications {
         private readonly string _username;
         private readonly string _privateKeyPath;
         private readonly string _passPhrase;
+        private readonly string _hostKeyFingerprint;
 
         /// <summary>
         /// iniDicから必要なキーを取り出しSFTP接続設定を作成する
@@ -91,8 +95,10 @@ namespace TelviVia.Communications {
                 }
             }
 
+            var hostKeyFingerprint = DictionaryUxer.GetValueOrDefault(iniDic,INIDIC_KEY_HOST_KEY_FINGERPRINT, string.Empty);
+
             // 生成
-            sftp = new SftpUxer(host, port, username, privateKeyPath, passPhrase);
+            sftp = new SftpUxer(host, port, username, privateKeyPath, passPhrase, hostKeyFingerprint);
             // Instances are only built through TryCreateByDic, so every field has passed the
             // checks above.
             return true;
@@ -105,12 +111,20 @@ namespace TelviVia.Communications {
         /// <param name="port"></param>
         /// <param name="username"></param>
         /// <param name="privateKeyPath"></param>
-       private SftpUxer(string host, int port, string username, string privateKeyPath,string passPhrase) {
+       private SftpUxer(string host, int port, string username, string privateKeyPath,string passPhrase,string hostKeyFingerprint) {
             _host = host;
             _port = port;
             _username = username;
             _privateKeyPath = privateKeyPath;
             _passPhrase = passPhrase;
+            _hostKeyFingerprint = hostKeyFingerprint;
+        }
+
+        /// <summary>
+        /// ホストキー確認：フィンガープリントが指定されていれば、一致するサーバだけを信頼する
+        /// </summary>
+        private void CheckHostKey(object sender, HostKeyEventArgs e) {
+            e.CanTrust = string.IsNullOrEmpty(_hostKeyFingerprint) || _hostKeyFingerprint == "SHA256:" + e.FingerPrintSHA256;
         }
 
         /// <summary>
@@ -133,6 +147,7 @@ namespace TelviVia.Communications {
                 // A failure to read or decrypt the key file also lands in the catch below, so a
                 // false result does not prove the server was unreachable.
                 using (var client = new SftpClient(_host, _port, _username, keyFiles)) {
+                    client.HostKeyReceived += CheckHostKey;
                     client.Connect();
                     client.Disconnect();
                 }
@@ -163,6 +178,7 @@ namespace TelviVia.Communications {
                 var keyFiles = new[] { privateKey };
 
                 using (var client = new SftpClient(_host, _port, _username, keyFiles)) {
+                    client.HostKeyReceived += CheckHostKey;
                     client.Connect();
 
                     // Files go one by one over one connection. A failure midway stops the loop and
@@ -202,6 +218,7 @@ namespace TelviVia.Communications {
                 var keyFiles = new[] { keyFile };
 
                 using (var client = new SftpClient(_host , _port , _username , keyFiles)) {
+                    client.HostKeyReceived += CheckHostKey;
                     client.Connect();
                     // FileMode.Create truncates an existing local file before the download starts,
                     // so a failed transfer leaves it empty or partial.
@@ -253,6 +270,7 @@ namespace TelviVia.Communications {
                 var keyFiles = new[] { privateKey };
 
                 using (var client = new SftpClient(_host, _port, _username, keyFiles)) {
+                    client.HostKeyReceived += CheckHostKey;
                     client.Connect();
 
                     // Only the top level of remoteDir is listed; subdirectories are neither
@@ -293,6 +311,7 @@ namespace TelviVia.Communications {
 
 
                 using (var client = new SftpClient(_host, _port, _username, keyFiles)) {
+                    client.HostKeyReceived += CheckHostKey;
                     client.Connect();
 
                     var files = client.ListDirectory(remoteDir)

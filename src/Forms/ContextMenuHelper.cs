@@ -242,7 +242,7 @@ namespace TelviVia.Forms
         public static async Task FormGacha(Form form)
         {
             var originalState = form.Controls.Cast<Control>()
-                .Select(c => new { Ctrl = c, Loc = c.Location, Txt = c.Text, Font = c.Font })
+                .Select(c => new { Ctrl = c, Loc = c.Location, Txt = c.Text, Font = c.Font, Back = c.BackColor })
                 .ToList();
 
             Point formLoc = form.Location;
@@ -271,7 +271,7 @@ namespace TelviVia.Forms
                 item.Ctrl.Location = item.Loc;
                 item.Ctrl.Text = item.Txt;
                 item.Ctrl.Font = item.Font;
-                item.Ctrl.BackColor = SystemColors.Control;
+                item.Ctrl.BackColor = item.Back;
             }
         }
     }

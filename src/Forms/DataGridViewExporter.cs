@@ -79,6 +79,8 @@ namespace TelviVia.Forms
                             // a declared type (null, or object as a text-box cell reports), the
                             // value's own type decides, so a number stored as a string stays text.
                             var type = cell.ValueType != null && cell.ValueType != typeof(object) ? cell.ValueType : value.GetType();
+                            // A nullable type (int? and the like) counts as its underlying type.
+                            type = Nullable.GetUnderlyingType(type) ?? type;
 
                             if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
                             {

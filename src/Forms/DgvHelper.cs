@@ -757,14 +757,14 @@ namespace TelviVia.Forms
                 // the last cell of the last row.
                 int checkIndex = (startIndex + offset + totalCells) % totalCells;
                 // Row and column are recovered from the flat index. Hidden columns and rows are
-                // still counted, so the search can land on them.
+                // still counted, but their cells are passed over.
                 int rowIndex = checkIndex / colCount;
                 int colIndex = checkIndex % colCount;
 
                 var cell = dgv[colIndex, rowIndex];
                 // Matching is ordinal and case-sensitive through string.Contains, and cells with a
                 // null value are skipped.
-                if (cell.Value != null && cell.Value.ToString().Contains(searchText))
+                if (cell.Visible && cell.Value != null && cell.Value.ToString().Contains(searchText))
                 {
                     dgv.CurrentCell = cell;
                     return;

@@ -80,8 +80,10 @@ namespace TelviVia.Forms
                 await Task.Delay(10);
             }
 
-            // Closing the toast releases it, and the label goes with it as a child control.
+            // Closing the toast releases it, and the label goes with it as a child control; the
+            // label's font is released here, since neither disposes it.
             toast.Close();
+            lbl.Font.Dispose();
         }
     }
 

@@ -145,6 +145,12 @@ FileNamePatterns=*.csv
                 Assert.Equal(0, Program.Main(new[] { "/filemerge", path }));
                 Assert.Equal(bytes, File.ReadAllBytes(path));
 
+                // a new split into fewer parts leaves none of the old ones to merge
+                Assert.Equal(0, Program.Main(new[] { "/filesplit", path, "2" }));
+                Assert.Equal(new[] { "data.bin", "data.bin.001", "data.bin.002" }, work.Files("."));
+                Assert.Equal(0, Program.Main(new[] { "/filemerge", path }));
+                Assert.Equal(bytes, File.ReadAllBytes(path));
+
                 // a handled switch that fails never falls through to the batch run
                 Assert.Equal(-24, Program.Main(new[] { "/filesplit", path, "ten" }));
             }
@@ -160,6 +166,11 @@ FileNamePatterns=*.csv
                 Assert.Equal(0, Program.Main(new[] { "/namespaceadjuster", work.PathOf("proj"), "My.App" }));
                 Assert.StartsWith("namespace My.App\n", File.ReadAllText(work.PathOf("proj/Root.cs")));
                 Assert.StartsWith("namespace My.App.Sub.Deep\n", File.ReadAllText(work.PathOf("proj/Sub/Deep/B.cs")));
+
+                // a root given with a trailing separator
+                Assert.Equal(0, Program.Main(new[] { "/namespaceadjuster", work.PathOf("proj") + Path.DirectorySeparatorChar, "Other" }));
+                Assert.StartsWith("namespace Other\n", File.ReadAllText(work.PathOf("proj/Root.cs")));
+                Assert.StartsWith("namespace Other.Sub.Deep\n", File.ReadAllText(work.PathOf("proj/Sub/Deep/B.cs")));
             }
         }
     }

@@ -160,6 +160,7 @@ namespace TelviVia.Tests
                     grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Secret", HeaderText = "秘密", Visible = false });
                     grid.Rows.Add("りんご", 3, new DateTime(2026, 12, 1), "x");
                     grid.Rows.Add("みかん", null, new DateTime(2026, 12, 2), "y");
+                    grid["Qty", 0].ValueType = typeof(int?);
                     grid.Columns["Day"].DisplayIndex = 0;
                     grid.Columns["Item"].DisplayIndex = 2;
                     // Mono moves display indexes its own way: expect the order the grid reports
@@ -221,6 +222,12 @@ namespace TelviVia.Tests
                     DgvHelper.MoveRow(grid, 2, true);
                     Assert.Equal("plum", grid[0, 1].Value);
                     Assert.Equal(1, grid.CurrentCell.RowIndex);
+
+                    // cells of a hidden column are passed over
+                    grid.Columns["A"].Visible = false;
+                    grid.CurrentCell = grid[1, 0];
+                    DgvHelper.SearchGrid(grid, "p", true);
+                    Assert.Equal((1, 2), (grid.CurrentCell.ColumnIndex, grid.CurrentCell.RowIndex));
                 }
             });
         }
@@ -241,7 +248,7 @@ namespace TelviVia.Tests
                     AnswerTextInput("設備異常");
                     ((ToolStripMenuItem)alert.ContextMenuStrip.Items["TitleMenu"]).PerformClick();
                     Assert.Equal("設備異常", IniHelper.ReadValue(null, "AlertForm", "Title"));
-                    Assert.Equal("設備異常", title.Text);
+                    Assert.Equal("設備異常 - 製造部", title.Text);
 
                     // closing asks first: No keeps it open, Yes closes it
                     Ui.WhenDialogShows(dialog => dialog.DialogResult = DialogResult.No);
@@ -250,6 +257,16 @@ namespace TelviVia.Tests
                     Ui.WhenDialogShows(dialog => dialog.DialogResult = DialogResult.Yes);
                     alert.Close();
                     Assert.True(alert.IsDisposed);
+                    // its pulse timer went with it
+                    var pulse = (Timer)typeof(AlertForm).GetField("_pulse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(alert);
+                    Assert.False(pulse.Enabled);
+
+                    // strong mode keeps a border that the menu cleared
+                    IniHelper.WriteValue(null, "AlertForm", "Border", "");
+                    using (var strong = new AlertForm("ライン1停止", DateTime.Now))
+                    {
+                        Assert.Equal(FormBorderStyle.None, strong.FormBorderStyle);
+                    }
                 }
             });
         }

@@ -58,9 +58,9 @@ namespace TelviVia.Tests
             using (var work = new WorkFolder())
             {
                 var csv = work.PathOf("rows.csv");
-                Assert.True(CsvUxer.ExportToCsv(new List<Row> { new Row { A = "1, one", B = "x" }, new Row { A = "2", B = null } }, csv, out _, EncodingUxer.EncodingType.ShiftJis));
+                Assert.True(CsvUxer.ExportToCsv(new List<Row> { new Row { A = "1, \"one\"", B = "x\"" }, new Row { A = "2", B = null } }, csv, out _, EncodingUxer.EncodingType.ShiftJis));
                 Assert.True(CsvUxer.ImportFromCsv(csv, out var records, out _, EncodingUxer.EncodingType.ShiftJis));
-                Assert.Equal(new[] { "1, one|x", "2|" }, records.Select(r => r["a"] + "|" + r["b"]));
+                Assert.Equal(new[] { "1, \"one\"|x\"", "2|" }, records.Select(r => r["a"] + "|" + r["b"]));
                 work.Write("bad.csv", "a,b\n1,2,3\n");
                 Assert.False(CsvUxer.ImportFromCsv(work.PathOf("bad.csv"), out _, out string message));
                 Assert.Contains("行番号:2", message);

@@ -14,7 +14,7 @@ namespace TelviVia.Tests
         private static string Env(string name) => Environment.GetEnvironmentVariable("TELVIVIA_TEST_SFTP_" + name);
 
         /// <summary>Settings.ini with one step in category Run, its section holding the server keys and these lines.</summary>
-        private static void WriteStep(WorkFolder work, string step, string settings, string key = null, string port = null)
+        private static void WriteStep(WorkFolder work, string step, string settings, string key = null, string port = null, string hostKey = null)
         {
             work.WriteIni($@"[Run]
 010={step}(S)
@@ -23,6 +23,7 @@ Host={Env("HOST")}
 Port={port ?? Env("PORT")}
 UserName={Env("USER")}
 PrivateKeyFilePath={key ?? Env("KEY")}
+HostKeyFingerprint={hostKey ?? Env("HOSTKEY")}
 RemotePath={work.PathOf("remote")}
 {settings}");
         }
@@ -91,6 +92,10 @@ RemotePath={work.PathOf("remote")}
 
                 Directory.CreateDirectory(work.PathOf("out"));
                 WriteStep(work, "SFTPUpload", "InFolderPath=.\\out", port: "1");
+                Assert.Equal(-23, Program.Main(new[] { "Run" }));
+
+                // a server whose host key is not the one set is refused
+                WriteStep(work, "SFTPUpload", "InFolderPath=.\\out", hostKey: "SHA256:AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA");
                 Assert.Equal(-23, Program.Main(new[] { "Run" }));
             }
         }

@@ -50,12 +50,15 @@ namespace TelviVia.Alert.Gamen
         {
             // フォーム本体
             InitializeComponent();
+            // タイマーはフォームと一緒に破棄する
+            Disposed += (_, __) => { _pulse.Dispose(); _autoClose.Dispose(); };
 
             // フォーム要素などを配置
             if(kyouretsu || IniHelper.ReadValue(null, Name, "KyoretsuMode") == "1")
             {
-                // ボーダー要素の値を強制的に書き込む
-                IniHelper.WriteValue(null, Name, INI_KEY_BORDER, "1");
+                // ボーダー要素が未登録なら「フォーム枠あり」の値を書き込む（空にした設定は残す）
+                if (!System.IO.File.Exists(IniHelper.INI_PATH) || !IniReaderUxer.ReadSection(IniHelper.INI_PATH, Name).ContainsKey(INI_KEY_BORDER))
+                    IniHelper.WriteValue(null, Name, INI_KEY_BORDER, "1");
 
                 // ボーダー要素が登録されている場合
                 if (string.IsNullOrEmpty(IniHelper.ReadValue(null, Name, INI_KEY_BORDER)))
@@ -264,9 +267,11 @@ namespace TelviVia.Alert.Gamen
                 IniHelper.WriteValue(null, Name, INI_KEY_TITLE, fc.EditedText);
             }
 
-            // The label is re-read from the INI so it shows exactly what was saved, with its own
-            // default if the key is empty.
-            _title.Text = IniHelper.ReadValue(null, Name, INI_KEY_TITLE, "重大エラー検知");
+            // The label is rebuilt from the INI as the constructor builds it, so it shows what was
+            // saved with the department after it.
+            _title.Text = IniHelper.ReadValue(null, Name, INI_KEY_TITLE, "（タイトル未設定）");
+            var attr = IniHelper.ReadValue(null, Name, INI_KEY_ATTRIBUTE, "サンプル部署");
+            if (!string.IsNullOrEmpty(attr)) _title.Text += " - " + attr;
         }
 
         // フォームキーダウン

@@ -180,7 +180,7 @@ namespace TelviVia.Batch.Exchange
                                 // Builds line_id to earliest work_date, e.g. rows (1, 5th), (1,
                                 // 3rd), (2, 7th) give {1: 3rd, 2: 7th}; one delete then runs per
                                 // line.
-                                if (!GetMinValueByKeyFromCsvFiles(filePath, "line_id", "work_date", ref minWorkPlanStartDateByLineIdDic, out resultMessage))
+                                if (!GetMinValueByKeyFromCsvFiles(filePath, "line_id", "work_date", ref minWorkPlanStartDateByLineIdDic, out resultMessage, getCsvEncodingType.Value))
                                 {
                                     LoggerUxer.Error(resultMessage);
                                     funcResult.Succeeded = false;
@@ -313,8 +313,7 @@ namespace TelviVia.Batch.Exchange
             resultMessage = string.Empty;
             try 
             {
-                // Reads with the default UTF-8 encoding since the caller passes none, regardless
-                // of CsvEncoding.
+                // Reads with the given encoding; the step passes its CsvEncoding.
                 if (!CsvUxer.ImportFromCsv(csvFilePath,out List<Dictionary<string,string>> resultDataList,out string csvErrorMsg,encodingType))
                 {
                     resultMessage = csvErrorMsg;

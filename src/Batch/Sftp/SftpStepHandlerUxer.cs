@@ -104,8 +104,8 @@ namespace TelviVia.Batch.Sftp
             {
                 foreach (var file in Directory.GetFiles(inFolderPath, pattern))
                 {
-                    // A file that matches two patterns is added twice.
-                    targetFiles.Add(file);
+                    // A file that matches two patterns is added once.
+                    if (!targetFiles.Contains(file)) targetFiles.Add(file);
                 }
             }
             LoggerUxer.Info($"[対象ファイル数:{targetFiles.Count},対象ファイルパス:{string.Join(",", targetFiles)}]");
@@ -266,13 +266,20 @@ namespace TelviVia.Batch.Sftp
             }
 
             // カンマ区切りのパターン（例: "*.csv,*.txt"）
-            var patterns = dic["FileNamePatterns"].Split(',');
+            var patterns = dic.GetValueOrDefault(nameof(SftpUxer.FileNamePatterns), string.Empty);
+            if (string.IsNullOrEmpty(patterns))
+            {
+                result.ResultMessage = $"SFTPのファイル名パターンが設定されていません。[キー:{nameof(SftpUxer.FileNamePatterns)}]";
+                LoggerUxer.Error(result.ResultMessage);
+                result.ExitCode = -19;
+                return result;
+            }
 
-            foreach (var pattern in patterns)
+            foreach (var pattern in patterns.Split(','))
             {
                 // Each pattern is deleted in turn; stopping on a failure leaves the deletions
                 // already made in place.
-                if (!sftp.DeleteMatchingFiles(dic["RemotePath"], out int deletedCount, out resultMessage, pattern))
+                if (!sftp.DeleteMatchingFiles(dic.GetValueOrDefault(nameof(SftpUxer.RemotePath), string.Empty), out int deletedCount, out resultMessage, pattern))
                 {
                     LoggerUxer.Error(resultMessage);
                     // エラー終了とする。

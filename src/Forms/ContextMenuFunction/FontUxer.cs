@@ -59,6 +59,7 @@ namespace TelviVia.Forms.ContextMenuFunction
                 // caller never applies it.
                 IniHelper.WriteValue(null, section, key, f);
 
+                resultFont.Dispose(); // 既定値のコピーは不要
                 resultFont = new Font(dlg.Font, dlg.Font.Style); // 新インスタンスで返す
                 return true;
             }

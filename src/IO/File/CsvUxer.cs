@@ -77,7 +77,7 @@ namespace TelviVia.IO.File
                 // ヘッダ行をダブルクォート考慮してSplit
                 string[] header = Regex.Split(lines[0], ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                 for (int i = 0; i < header.Length; i++)
-                    header[i] = header[i].Trim('"');
+                    header[i] = Unescape(header[i]);
 
                 // データ行処理
                 for (int lineIndex = 1; lineIndex < lines.Length; lineIndex++)
@@ -85,7 +85,7 @@ namespace TelviVia.IO.File
                     // 各行もダブルクォート考慮してSplit
                     string[] values = Regex.Split(lines[lineIndex], ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     for (int i = 0; i < values.Length; i++)
-                        values[i] = values[i].Trim('"');
+                        values[i] = Unescape(values[i]);
 
                     // A header with 3 fields and a row with 4 fails at this point; the line number
                     // is 1-based and includes the header.
@@ -99,8 +99,8 @@ namespace TelviVia.IO.File
                     var rowDict = new Dictionary<string, string>();
                     for (int i = 0; i < header.Length && i < values.Length; i++)
                     {
-                        string key = header[i].Trim('"');
-                        string val = values[i].Trim('"');
+                        string key = header[i];
+                        string val = values[i];
                         // A header name that appears twice keeps the value of its last column.
                         rowDict[key] = val;
                     }
@@ -125,6 +125,14 @@ namespace TelviVia.IO.File
         /// <returns>エスケープされた文字列</returns>
         public static string Escape(string value)
             => "\"" + value.Replace("\"", "\"\"") + "\"";
+
+        /// <summary>
+        /// Escapeの逆（前後のクォートを外し、二重のクォートを戻す）
+        /// </summary>
+        /// <param name="value">CSVの1項目</param>
+        /// <returns>元の文字列</returns>
+        private static string Unescape(string value)
+            => value.Length >= 2 && value.StartsWith("\"") && value.EndsWith("\"") ? value.Substring(1, value.Length - 2).Replace("\"\"", "\"") : value;
 
 
 

@@ -63,9 +63,9 @@ namespace TelviVia.IO.File
             }
 
             string dir = Path.GetDirectoryName(path) ?? ".";
-            // The temp name is fixed, so two updates to files in the same folder at the same
-            // moment write to the same temp file.
-            string tmpFile = Path.Combine(dir, ".tmp_config.json");
+            // The temp name follows the file's name (config.json -> .tmp_config.json), so updates
+            // to different files in the same folder write to different temp files.
+            string tmpFile = Path.Combine(dir, ".tmp_" + Path.GetFileName(path));
             // The backup name changes only once per second, and the copy overwrites, so two
             // updates within one second keep a single backup.
             string backupFile = path + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";

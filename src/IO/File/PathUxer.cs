@@ -34,14 +34,15 @@ namespace TelviVia.IO.File
             }
 
 
-            // Only the text up to the first dot and the segment after it are used, so "a.tar.gz"
-            // becomes "a.tar" with its stamps; a name like ".env" turns into an empty base name.
+            // The text up to the first dot is the base name and the rest the extension, so
+            // "a.tar.gz" becomes "a" with its stamps and ".tar.gz"; a name like ".env" turns into
+            // an empty base name.
             var fileFullPath = Path.Combine(Path.GetFullPath(folderPath) ,
                 (String.IsNullOrEmpty(dtPrefix) ? "" : dt.ToString(dtPrefix)) +
                 fileName.Split('.')[0] + 
                  (String.IsNullOrEmpty(dtSuffix) ? "" : dt.ToString(dtSuffix)) +
                  "." +
-                 fileName.Split('.')[1] );
+                 fileName.Split(new[] { '.' }, 2)[1] );
                 
 
             return fileFullPath;

@@ -64,7 +64,8 @@ namespace TelviVia.Tools.FileHack
                     while ((bytesRead = source.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         // Names match what MergeSplitFilesUxer looks for (name.001, name.002,
-                        // ...), and existing parts with the same names are overwritten.
+                        // ...), and existing parts with the same names are overwritten; parts
+                        // left from an earlier split into more parts are deleted below.
                         string partName = $"{fileNameOnly}.{index:D3}";
                         string partPath = Path.Combine(directory, partName);
 
@@ -75,6 +76,8 @@ namespace TelviVia.Tools.FileHack
                         }
                     }
                 }
+                for (int stale = index; File.Exists(Path.Combine(directory, $"{fileNameOnly}.{stale:D3}")); stale++)
+                    File.Delete(Path.Combine(directory, $"{fileNameOnly}.{stale:D3}"));
 
                 resultMessage = $"分割成功：{index - 1}個のパートに分割されました。";
                 return true;

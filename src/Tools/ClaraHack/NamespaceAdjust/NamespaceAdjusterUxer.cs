@@ -54,10 +54,11 @@ namespace TelviVia.Tools.ClaraHack.NamespaceAdjust
 
             foreach (var filePath in csFiles)
             {
-                // Assumes each file path starts with projectRootPath exactly as given; the folder
-                // relative to the root becomes the namespace suffix, e.g. root\A\B\X.cs gives A.B.
+                // Assumes each file path starts with projectRootPath exactly as given (a trailing
+                // separator aside); the folder relative to the root becomes the namespace suffix,
+                // e.g. root\A\B\X.cs gives A.B.
                 var relativePath = Path.GetDirectoryName(filePath)?
-                    .Substring(projectRootPath.Length)
+                    .Substring(projectRootPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length)
                     .TrimStart(Path.DirectorySeparatorChar);
 
                 var subNamespace = relativePath?.Replace(Path.DirectorySeparatorChar, '.');
@@ -68,10 +69,10 @@ namespace TelviVia.Tools.ClaraHack.NamespaceAdjust
 
                 var content = File.ReadAllText(filePath);
 
-                // namespace 宣言を置換（ブロック形式前提）
+                // namespace 宣言を置換（ブロック形式前提、行頭の宣言のみ）
                 var replaced = Regex.Replace(content,
-                    @"namespace\s+[\w\.]+",
-                    $"namespace {correctNamespace}");
+                    @"(?<=^[ \t]*)namespace\s+[\w\.]+",
+                    $"namespace {correctNamespace}", RegexOptions.Multiline);
 
                 // Files are only written when the text changed, so updatedCount counts changed
                 // files only.
