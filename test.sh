@@ -59,4 +59,7 @@ export TELVIVIA_TEST_SFTP_PASSPHRASE=telvivia-pass TELVIVIA_TEST_SFTP_HOME=$work
 export TELVIVIA_TEST_SFTP_HOSTKEY=$(ssh-keygen -lf "$work/ssh/host_key.pub" | awk '{print $2}')
 
 dotnet build app/Sample/TelviVia.SampleApp.csproj
-xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj "$@"
+# -ac: the screens connect even when the cookie no longer matches (the host's name changed after
+# xvfb-run wrote it); Xvfb's own errors are shown when the tests fail
+xvfb-run -a -e "$work/xvfb.log" -s "-ac -screen 0 1280x1024x24" dotnet test tests/TelviVia.Tests/TelviVia.Tests.csproj "$@" ||
+  { status=$?; cat "$work/xvfb.log" >&2; exit $status; }
