@@ -29,7 +29,7 @@ namespace TelviVia.Batch.Backup
                 LoggerUxer.Error(resultMessage);
                 result.Succeeded = false;
                 // Every backup failure maps to -1.
-                result.ExitCode = -1;
+                result.ExitCode = (int)RetCodeUxer.RetCode.FileBackupError;
                 result.ResultMessage = resultMessage;
                 return result;
             }

@@ -30,7 +30,7 @@ namespace TelviVia.Batch.Cleanup
             {
                 // This failure message is returned but not logged here, unlike the other handlers.
                 result.ResultMessage = "ファイルのクリーンナップに失敗しました。[エラー内容:" + resultMessage + "]";
-                result.ExitCode = -2;
+                result.ExitCode = (int)RetCodeUxer.RetCode.CleanupError;
                 result.Succeeded = false;
                 return result;
             }

@@ -31,7 +31,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "開始日の取得に失敗しました。[エラー内容:" + resultMessage + "]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -3;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.StartDateError;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -44,7 +44,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "DB接続確認で失敗しました。[エラー内容:" + resultMessage + "]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -4;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.DbConnectError;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -63,7 +63,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "設定ファイルにSQLフォルダパスが設定されていません。[キー:SqlFolderPath]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -5;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.SqlFolderPathNoSetting;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -74,7 +74,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "SQLのロードに失敗しました。[フォルダパス:SQL,エラー内容:" + resultMessage;
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -6;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.SqlFileLoadError;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -88,7 +88,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "設定ファイルのCSVファイル名パターンが設定されていません。[キー:CsvFileNamePatterns]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -7;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.CsvFileNamePatternsNotSetting;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -115,7 +115,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "設定ファイルの要素数が異なります。[CsvFileNamePatterns,InsertSqlFiles,DupCheckSqlFiles,DeleteBeforeInsertSqlFiles]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -8;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.IniFileItemCountError;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -142,7 +142,7 @@ namespace TelviVia.Batch.Exchange
                 {
                     LoggerUxer.Error(resultMessage);
                     funcResult.Succeeded = false;
-                    funcResult.ExitCode = -4;
+                    funcResult.ExitCode = (int)RetCodeUxer.RetCode.DbConnectError;
                     funcResult.ResultMessage = resultMessage;
                     return funcResult;
                 }
@@ -184,7 +184,7 @@ namespace TelviVia.Batch.Exchange
                                 {
                                     LoggerUxer.Error(resultMessage);
                                     funcResult.Succeeded = false;
-                                    funcResult.ExitCode = -10;
+                                    funcResult.ExitCode = (int)RetCodeUxer.RetCode.InsertDbFromCsvFilesError;
                                     funcResult.ResultMessage = resultMessage;
                                     return funcResult;
                                 }
@@ -211,7 +211,7 @@ namespace TelviVia.Batch.Exchange
                                             string exceptionMsg = "挿入前の削除が失敗しました。[エラー内容:" + resultMessage + "]";
                                             LoggerUxer.Error(exceptionMsg);
                                             funcResult.Succeeded = false;
-                                            funcResult.ExitCode = -9;
+                                            funcResult.ExitCode = (int)RetCodeUxer.RetCode.DeleteBeforeInsertException;
                                             funcResult.ResultMessage = exceptionMsg;
                                             return funcResult;
                                         }
@@ -244,7 +244,7 @@ namespace TelviVia.Batch.Exchange
                                         string exceptionMsg = "挿入前の削除が失敗しました。[エラー内容:" + resultMessage + "]";
                                         LoggerUxer.Error(exceptionMsg);
                                         funcResult.Succeeded = false;
-                                        funcResult.ExitCode = -9;
+                                        funcResult.ExitCode = (int)RetCodeUxer.RetCode.DeleteBeforeInsertException;
                                         funcResult.ResultMessage = exceptionMsg;
                                         return funcResult;
                                     }
@@ -272,7 +272,7 @@ namespace TelviVia.Batch.Exchange
                             {
                                 LoggerUxer.Error(resultMessage);
                                 funcResult.Succeeded = false;
-                                funcResult.ExitCode = -10;
+                                funcResult.ExitCode = (int)RetCodeUxer.RetCode.InsertDbFromCsvFilesError;
                                 funcResult.ResultMessage = resultMessage;
                                 return funcResult;
                             }
@@ -290,7 +290,7 @@ namespace TelviVia.Batch.Exchange
                 string exceptionMsg = "DB処理にてエラーが発生しました。[エラー内容:" + ex.Message + "]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -11;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.CsvToDbException;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }

@@ -30,7 +30,7 @@ namespace TelviVia.Batch.IO
                 string exceptionMsg = "設定ファイルのフォルダパスが指定されていません。[キー:FolderPath]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -12;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.FileDeleteFolderPathNotSetting;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -39,7 +39,7 @@ namespace TelviVia.Batch.IO
                 string exceptionMsg = "設定ファイルのフォルダパスが存在しません。[キー:FolderPath,値:" + folderPath + "]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -13;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.FileDeleteFolderPathNotExist;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -50,7 +50,7 @@ namespace TelviVia.Batch.IO
                 string exceptionMsg = "設定ファイルのファイル名パターンが指定されていません。[キー:FileNamePatterns]";
                 LoggerUxer.Error(exceptionMsg);
                 funcResult.Succeeded = false;
-                funcResult.ExitCode = -14;
+                funcResult.ExitCode = (int)RetCodeUxer.RetCode.FileDeleteFileNamePatternNotSetting;
                 funcResult.ResultMessage = exceptionMsg;
                 return funcResult;
             }
@@ -69,7 +69,7 @@ namespace TelviVia.Batch.IO
                 {
                     LoggerUxer.Error(resultMsg);
                     funcResult.Succeeded = false;
-                    funcResult.ExitCode = -15;
+                    funcResult.ExitCode = (int)RetCodeUxer.RetCode.FileDeletePatternFilesError;
                     funcResult.ResultMessage = resultMsg;
                     return funcResult;
                 }

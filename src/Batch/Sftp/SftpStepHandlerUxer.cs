@@ -65,7 +65,7 @@ namespace TelviVia.Batch.Sftp
             {
                 result.ResultMessage = $"SFTPアップロード機能でオブジェクト生成に失敗しました。[エラー内容:{resultMessage}]";
                 // 終了コードを設定。
-                result.ExitCode = -16;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpObjectCreateError;
                 // エラー終了とする。
                 result.Succeeded = false;
                 return result;
@@ -75,7 +75,7 @@ namespace TelviVia.Batch.Sftp
             if (!sftp.TestConnect(out resultMessage))
             {
                 result.ResultMessage = $"SFTPアップロード機能でテスト接続に失敗しました。[エラー内容:{resultMessage}]";
-                result.ExitCode = -23;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpTestConnectError;
                 result.Succeeded = false;
                 return result;
             }
@@ -90,7 +90,7 @@ namespace TelviVia.Batch.Sftp
             if (!Directory.Exists(inFolderPath))
             {
                 result.ResultMessage = $"SFTPアップロード機能で入力フォルダパスが存在しません。[InFolderPath:{inFolderPath}]";
-                result.ExitCode = -18;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpInFolderPathNotExist;
                 result.Succeeded = false;
                 return result;
             }
@@ -125,7 +125,7 @@ namespace TelviVia.Batch.Sftp
             if (!sftp.Upload(targetFiles, remotePath, out resultMessage))
             {
                 result.ResultMessage = $"SFTPアップロード機能のアップロードに失敗しました。[エラー内容:{resultMessage}]";
-                result.ExitCode = -17;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpUploadError;
                 result.Succeeded = false;
                 return result;
             }
@@ -170,7 +170,7 @@ namespace TelviVia.Batch.Sftp
                 {
                     LoggerUxer.Error(resultMessage);
                     result.Succeeded = false;
-                    result.ExitCode = -16;
+                    result.ExitCode = (int)RetCodeUxer.RetCode.SftpObjectCreateError;
                     result.ResultMessage = resultMessage;
                     return result;
                 }
@@ -180,7 +180,7 @@ namespace TelviVia.Batch.Sftp
                 {
                     LoggerUxer.Error(resultMessage);
                     result.Succeeded = false;
-                    result.ExitCode = -23;
+                    result.ExitCode = (int)RetCodeUxer.RetCode.SftpTestConnectError;
                     result.ResultMessage = resultMessage;
                     return result;
                 }
@@ -195,7 +195,7 @@ namespace TelviVia.Batch.Sftp
                     var message = $"SFTPのファイル名パターンが設定されていません。[キー:{nameof(SftpUxer.FileNamePatterns)}]";
                     LoggerUxer.Error(message);
                     result.Succeeded = false;
-                    result.ExitCode = -19;
+                    result.ExitCode = (int)RetCodeUxer.RetCode.SftpCsvFileNamePatternsNotSetting;
                     result.ResultMessage = message;
                     return result;
                 }
@@ -215,7 +215,7 @@ namespace TelviVia.Batch.Sftp
                         var message = $"STFPでのダウンロードに失敗しました。[エラー内容:{resultMessage}]";
                         LoggerUxer.Error(message);
                         result.Succeeded = false;
-                        result.ExitCode = -22;
+                        result.ExitCode = (int)RetCodeUxer.RetCode.SftpMatchFilesDownloadError;
                         result.ResultMessage = message;
                         return result;
                     }
@@ -232,7 +232,7 @@ namespace TelviVia.Batch.Sftp
                 var message = $"SFTPダウンロードでエラーが発生しました。[エラー内容:{e.Message}]";
                 LoggerUxer.Error(message);
                 result.Succeeded = false;
-                result.ExitCode = -20;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpDownloadException;
                 result.ResultMessage = message;
                 return result;
             }
@@ -260,7 +260,7 @@ namespace TelviVia.Batch.Sftp
                 // エラー終了とする。
                 result.Succeeded = false;
                 // 終了コードを設定。
-                result.ExitCode = -16;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpObjectCreateError;
                 result.ResultMessage = resultMessage;
                 return result;
             }
@@ -271,7 +271,7 @@ namespace TelviVia.Batch.Sftp
             {
                 result.ResultMessage = $"SFTPのファイル名パターンが設定されていません。[キー:{nameof(SftpUxer.FileNamePatterns)}]";
                 LoggerUxer.Error(result.ResultMessage);
-                result.ExitCode = -19;
+                result.ExitCode = (int)RetCodeUxer.RetCode.SftpCsvFileNamePatternsNotSetting;
                 return result;
             }
 
@@ -285,7 +285,7 @@ namespace TelviVia.Batch.Sftp
                     // エラー終了とする。
                     result.Succeeded = false;
                     // 終了コードを設定。
-                    result.ExitCode = -21;
+                    result.ExitCode = (int)RetCodeUxer.RetCode.SftpDeleteMatchingFilesError;
                     result.ResultMessage = resultMessage;
                     return result;
                 }
