@@ -289,8 +289,8 @@ namespace TelviVia.Forms
                 // column should sit at display position i. Example: "2,0,1" puts column 1 at
                 // position 0, column 2 at position 1 and column 0 at position 2. Positions are
                 // assigned in ascending order so each column lands where the saved order says.
-                var displayIndex = list.IndexOf(i);
-                dgv.Columns[displayIndex].DisplayIndex = i;
+                var columnIndex = list.IndexOf(i);
+                dgv.Columns[columnIndex].DisplayIndex = i;
             }
 
             //列の表示・非表示

@@ -39,11 +39,11 @@ namespace TelviVia.Forms
             #region データグリッドビュー生成系
             // Only direct children of the form are visited, so a DataGridView placed inside a
             // panel or other container is not configured here.
-            foreach (var col in frm.Controls)
+            foreach (var control in frm.Controls)
             {
-                if (col is DataGridView)
+                if (control is DataGridView)
                 {
-                    DataGridView dgv = col as DataGridView;
+                    DataGridView dgv = control as DataGridView;
                     // Fill docking lets the grid follow the window size, which the bounds restored
                     // at load can change.
                     dgv.Dock = DockStyle.Fill; // Dockプロパティにより画面に合わせて表示。ウインドウサイズ可変に対応
@@ -87,13 +87,13 @@ namespace TelviVia.Forms
             // データグリッドビュー
             // --------------------
 
-            foreach (var col in frm.Controls)
+            foreach (var control in frm.Controls)
             {
                 // The same direct-children rule as in the constructor applies, so nested grids are
                 // not restored.
-                if (col is DataGridView)
+                if (control is DataGridView)
                 {
-                    DataGridView dgv = col as DataGridView;
+                    DataGridView dgv = control as DataGridView;
 
                     // 列の可視状態をIniファイルから読み込む
                     DgvHelper.DgvLoadColVisible(dgv);
@@ -151,12 +151,12 @@ namespace TelviVia.Forms
             // データグリッドビュー
             // ----------------------
 
-            foreach (var col in frm.Controls)
+            foreach (var control in frm.Controls)
             {
                 // Only direct children are saved, matching what the load step restores.
-                if (col is DataGridView)
+                if (control is DataGridView)
                 {
-                    DataGridView dgv = col as DataGridView;
+                    DataGridView dgv = control as DataGridView;
 
                     // 列の可視状態をIniファイルに保存する
                     DgvHelper.DgvSaveColVisible(dgv);

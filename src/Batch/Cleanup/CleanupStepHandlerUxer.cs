@@ -14,11 +14,11 @@ namespace TelviVia.Batch.Cleanup
         /// Missing FolderPath counts as success and skips the step; other settings go to
         /// FileCleanupUxer.
         /// </summary>
-        public FuncCleanupByIniResultDto TryFuncCleanupByIni(string iniFilePath, string secsionName)
+        public FuncCleanupByIniResultDto TryFuncCleanupByIni(string iniFilePath, string sectionName)
         {
             var result = new FuncCleanupByIniResultDto();
             // セクション読込
-            var iniDic = IniReferenceResolveUxer.ReadSectionWithReference(iniFilePath, secsionName);         
+            var iniDic = IniReferenceResolveUxer.ReadSectionWithReference(iniFilePath, sectionName);         
             string folderPath = iniDic.GetValueOrDefault("FolderPath", string.Empty);
             if (string.IsNullOrEmpty(folderPath))
             {

@@ -126,10 +126,10 @@ namespace TelviVia.Batch.Exchange
             // An unknown encoding name falls back to UTF-8 without BOM with a warning instead of
             // failing.
             string inputCsvEncodingTypeName = iniDic.GetValueOrDefault("CsvEncoding", "utf8");
-            EncodingType? getCsvEncodingType = EncodingUxer.GetEncodingType(inputCsvEncodingTypeName);
-            if (getCsvEncodingType == null)
+            EncodingType? csvEncodingType = EncodingUxer.GetEncodingType(inputCsvEncodingTypeName);
+            if (csvEncodingType == null)
             {
-                getCsvEncodingType = EncodingType.Utf8WithoutBom;
+                csvEncodingType = EncodingType.Utf8WithoutBom;
                 LoggerUxer.Warn("CSVエンコーディングタイプ名が不正です。UFT-8で処理します。[キー:CsvEncoding,値:" + inputCsvEncodingTypeName + "]");
             }
             #endregion
@@ -180,7 +180,7 @@ namespace TelviVia.Batch.Exchange
                                 // Builds line_id to earliest work_date, e.g. rows (1, 5th), (1,
                                 // 3rd), (2, 7th) give {1: 3rd, 2: 7th}; one delete then runs per
                                 // line.
-                                if (!GetMinValueByKeyFromCsvFiles(filePath, "line_id", "work_date", ref minWorkPlanStartDateByLineIdDic, out resultMessage, getCsvEncodingType.Value))
+                                if (!GetMinValueByKeyFromCsvFiles(filePath, "line_id", "work_date", ref minWorkPlanStartDateByLineIdDic, out resultMessage, csvEncodingType.Value))
                                 {
                                     LoggerUxer.Error(resultMessage);
                                     funcResult.Succeeded = false;
@@ -267,7 +267,7 @@ namespace TelviVia.Batch.Exchange
                                                                  dupCheckSql,
                                                                  insertSql,
                                                                  out resultMessage,
-                                                                 getCsvEncodingType.Value)
+                                                                 csvEncodingType.Value)
                                 )
                             {
                                 LoggerUxer.Error(resultMessage);

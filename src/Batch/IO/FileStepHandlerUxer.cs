@@ -62,10 +62,10 @@ namespace TelviVia.Batch.IO
             LoggerUxer.Info("ファイルの削除を実行");
             // Stops at the first failing pattern, so files matched by earlier patterns stay
             // deleted and later patterns are not tried.
-            foreach (var pttern in patterns)
+            foreach (var pattern in patterns)
             {
-                LoggerUxer.Info("[ファイル名パターン:" + pttern + "]");
-                if (!FileUxer.TryDeletePatternFiles(folderPath, pttern, out int deleteCount, out string resultMsg))
+                LoggerUxer.Info("[ファイル名パターン:" + pattern + "]");
+                if (!FileUxer.TryDeletePatternFiles(folderPath, pattern, out int deleteCount, out string resultMsg))
                 {
                     LoggerUxer.Error(resultMsg);
                     funcResult.Succeeded = false;

@@ -37,15 +37,15 @@ namespace TelviVia.Batch.Sftp
         /// SFTPアップロードを実行します。
         /// </summary>
         /// <param name="iniFilePath"></param>
-        /// <param name="sessionName"></param>
+        /// <param name="sectionName"></param>
         /// <returns></returns>
-        public FuncSftpByIniResultDto TryFuncSftpUploadByIni(string iniFilePath, string sessionName)
+        public FuncSftpByIniResultDto TryFuncSftpUploadByIni(string iniFilePath, string sectionName)
         {
             // 返却用のパラメタ。
             var result = new FuncSftpByIniResultDto();
 
             // SFTPアップロード関係の設定。
-            var sftpDic = IniReferenceResolveUxer.ReadSectionWithReference(iniFilePath, sessionName);
+            var sftpDic = IniReferenceResolveUxer.ReadSectionWithReference(iniFilePath, sectionName);
 
             // ホストが設定されていない場合はSFTPアップロード処理は実行しない。
             var host = sftpDic.GetValueOrDefault(nameof(SftpUxer.Host), string.Empty);

@@ -43,17 +43,17 @@ namespace TelviVia.IO.File
 
                     // When an existing segment along the path is not an object (for example a
                     // string), an exception is thrown and the file is left unchanged.
-                    var current2 = (current as JObject) ?? throw new InvalidOperationException("親がオブジェクトではありません");
+                    var parent = (current as JObject) ?? throw new InvalidOperationException("親がオブジェクトではありません");
 
                     if (i == parts.Length - 1)
                     {
-                        current2[part] = newValueJson;
+                        parent[part] = newValueJson;
                     }
                     else
                     {
-                        if (current2[part] == null)
-                            current2[part] = new JObject();
-                        current = current2[part]!;
+                        if (parent[part] == null)
+                            parent[part] = new JObject();
+                        current = parent[part]!;
                     }
                 }
             }
