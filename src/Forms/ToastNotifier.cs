@@ -12,7 +12,7 @@ namespace TelviVia.Forms
     public static class ToastNotifier
     {
         #region Win32 constants
-        private const int WS_EX_NOACTIVATE = 0x08000000;
+        internal const int WS_EX_NOACTIVATE = 0x08000000;
         private const int WS_EX_TOPMOST = 0x00000008;
         #endregion
 
@@ -103,7 +103,7 @@ namespace TelviVia.Forms
                 var cp = base.CreateParams;
                 // Adding WS_EX_NOACTIVATE to the extended window style keeps the window from being
                 // activated when shown or clicked.
-                cp.ExStyle |= 0x08000000; // WS_EX_NOACTIVATE
+                cp.ExStyle |= ToastNotifier.WS_EX_NOACTIVATE;
                 return cp;
             }
         }
