@@ -34,10 +34,9 @@ namespace TelviVia.Forms
             dgv.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
 
             // ちらつき防止属性
-            var dgvt = typeof(DataGridView);
             // DoubleBuffered is a non-public property of Control, so it can only be set through
             // reflection; it reduces flicker when the grid is redrawn.
-            var propertyInfo = dgvt.GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var propertyInfo = typeof(DataGridView).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             propertyInfo.SetValue(dgv, true, null);
         }
 
@@ -129,7 +128,7 @@ namespace TelviVia.Forms
                     col.DefaultCellStyle.Alignment = alignment;
 
                     // 方向指定パターンを除去
-                    col.HeaderText = col.HeaderText.Replace("[L]", "").Replace("[C]", "").Replace("[R]", ""); ;
+                    col.HeaderText = col.HeaderText.Replace("[L]", "").Replace("[C]", "").Replace("[R]", "");
 
                     // 表示・編集可否属性を反映
                     var browsable = prop.Attributes.OfType<BrowsableAttribute>().FirstOrDefault();
@@ -486,7 +485,7 @@ namespace TelviVia.Forms
             // that frozen columns sit next to each other on the left.
             foreach (var column in dgv.Columns.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex))
             {
-                if (column.DisplayIndex > cellDisplayIndex) { continue; };
+                if (column.DisplayIndex > cellDisplayIndex) { continue; }
                 column.Frozen = true;
             }
         }

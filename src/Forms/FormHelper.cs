@@ -225,7 +225,7 @@ namespace TelviVia.Forms
         public static void LoadFormBounds(System.Windows.Forms.Form form)
         {
             // An empty default means a missing key leaves the designer bounds unchanged.
-            var value = IniHelper.ReadValue((string)null, form.Name, INI_KEY_RESTORE_BOUNDS_CSV, String.Empty);
+            var value = IniHelper.ReadValue(null, form.Name, INI_KEY_RESTORE_BOUNDS_CSV, String.Empty);
 
             if (String.IsNullOrEmpty(value)) return;
 
@@ -264,7 +264,7 @@ namespace TelviVia.Forms
         {
             // The current Text is passed as the default, so the title is left as it is when there
             // is no file or key.
-            form.Text = IniHelper.ReadValue((string)null, form.Name, KEY_NAME_TITLE, form.Text);
+            form.Text = IniHelper.ReadValue(null, form.Name, KEY_NAME_TITLE, form.Text);
         }
         #endregion
 

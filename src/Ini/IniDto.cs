@@ -52,8 +52,7 @@ namespace TelviVia.Ini {
             var value = ReadValue(iniPath, section, key, defaultValue.ToString());
             // Only text that bool.TryParse accepts, such as "True" or "false", is taken; anything
             // else gives defaultValue.
-            var rtn = bool.TryParse(value, out var b) ? b : defaultValue;
-            return rtn;
+            return bool.TryParse(value, out var b) ? b : defaultValue;
         }
 
         public static DateTime ReadDateValue(string iniPath, string section, string key, DateTime? defaultDate = null) {
@@ -61,8 +60,7 @@ namespace TelviVia.Ini {
             // DateTime.TryParse uses the current culture.
             var defValue = defaultDate ?? DateTime.MinValue;
             var value = ReadValue(iniPath, section, key, defValue.ToString("yyyy/MM/dd"));
-            var rtn = DateTime.TryParse(value, out var b) ? b : defValue;
-            return rtn;
+            return DateTime.TryParse(value, out var b) ? b : defValue;
         }
 
         /// <summary>
@@ -73,7 +71,7 @@ namespace TelviVia.Ini {
             return WritePrivateProfileString(section, key, value, iniPath);
         }
         public static bool WriteBoolValue(string iniPath, string section, string key, bool value) {
-            return WriteValue(iniPath, section, key, value.ToString()); ;
+            return WriteValue(iniPath, section, key, value.ToString());
         }
         public static bool WriteDateValue(string iniPath, string section, string key, DateTime value) {
             // Only the date part is written, so a time of day is lost and reads back as midnight.

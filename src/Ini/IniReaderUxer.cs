@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text;
-using System.Security.AccessControl;
 using TelviVia.Ini;
 using TelviVia.Commons;
 

@@ -93,7 +93,7 @@ namespace TelviVia.Batch.Commons
             {
                 resultMessage = "設定ファイルの終了日オフセット（加算日数）の設定値が不正です。[" + daysToEndOffset + "]";
                 return false;
-            };
+            }
             // Counted from startDate, not today: start 10th with offset 6 gives 16th.
             endDate = startDate.AddDays(daysToEndOffsetInt);
             return true;

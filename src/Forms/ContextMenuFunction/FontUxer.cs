@@ -29,7 +29,7 @@ namespace TelviVia.Forms.ContextMenuFunction
             {
                 // Iniから現在の保存値を取得
                 var defaultFontString = (defaultFont.Name + "," + defaultFont.Size.ToString() + "," + defaultFont.Bold.ToString());
-                var fontString = IniHelper.ReadValue((string)null, section, key, defaultFontString);
+                var fontString = IniHelper.ReadValue(null, section, key, defaultFontString);
 
                 // フォントを解析してセットする（そうしないとfontColumnCaption又はfontValueで定義された初期値が表示されてしまう）
                 var fontArray = fontString.Split(',');
@@ -74,7 +74,7 @@ namespace TelviVia.Forms.ContextMenuFunction
             var defaultFontString = (defaultFont.Name + "," + defaultFont.Size.ToString() + "," + defaultFont.Bold.ToString());
             // A missing key yields the default string, so the default font is rebuilt from its
             // name, size and bold only.
-            var fontString = IniHelper.ReadValue((string)null, section, key, defaultFontString);
+            var fontString = IniHelper.ReadValue(null, section, key, defaultFontString);
 
             // フォントを解析してセットする（そうしないとfontColumnCaption又はfontValueで定義された初期値が表示されてしまう）
             var fontArray = fontString.Split(',');
@@ -87,8 +87,7 @@ namespace TelviVia.Forms.ContextMenuFunction
 
             // A new Font is returned on every call, and the caller owns it and is responsible for
             // disposing it.
-            var dispFont = new Font(fontArray[0], size, bold ? FontStyle.Bold : FontStyle.Regular);
-            return dispFont;
+            return new Font(fontArray[0], size, bold ? FontStyle.Bold : FontStyle.Regular);
         }
     }
 }

@@ -185,9 +185,9 @@ namespace TelviVia.Forms.Controls
             // ヨハク設定
             int v, i;
             // If the value is missing or not a number, the padding becomes 0.
-            v = int.TryParse(IniHelper.ReadValue((string)null, this.Name, _titleLabelYohakuVarticalNumeric.Name, "0"), out i) ? i : 0;
+            v = int.TryParse(IniHelper.ReadValue(null, this.Name, _titleLabelYohakuVarticalNumeric.Name, "0"), out i) ? i : 0;
             // The horizontal margin is applied to both the left and right sides.
-            var h = int.TryParse(IniHelper.ReadValue((string)null, this.Name, _titleLabelYohakuHorizonNumeric.Name, "0"), out i) ? i : 0;
+            var h = int.TryParse(IniHelper.ReadValue(null, this.Name, _titleLabelYohakuHorizonNumeric.Name, "0"), out i) ? i : 0;
             // Vertical padding is set evenly top and bottom here, which replaces the uneven
             // padding set in the constructor.
             TitleLabel.Padding = new Padding(h, v, h, v);

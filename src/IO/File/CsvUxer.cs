@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -30,13 +29,9 @@ namespace TelviVia.IO.File
 
             try
             {
-                List<string> lines;
                 // An empty list writes one empty header line, because FirstOrDefault is null and
                 // the header falls back to "".
-                List<string> header = new List<string> { list.FirstOrDefault()?.CsvHeader ?? "" };
-                // lines and header are the same list object, so the AddRange below appends to the
-                // header list itself.
-                lines = header;
+                List<string> lines = new List<string> { list.FirstOrDefault()?.CsvHeader ?? "" };
                 lines.AddRange(list.Select(item => item.ToCsvLine()));
                 System.IO.File.WriteAllLines(filePath, lines, EncodingUxer.GetEncoding(encodingType));
 

@@ -51,8 +51,6 @@ namespace TelviVia.Forms.ContextMenuFunction.Gamen
                 string propertyName = string.Empty;
                 string defaultDisplayName = string.Empty;
                 bool browsable = true;
-                int colIndex = col.Index;
-                int displayIndex = col.DisplayIndex;
                 string displayName = string.Empty;
 
                 if (col.Tag == null || !(col.Tag is PropertyDescriptor))
